@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+
+namespace RENMETIX
+{
+public sealed class EntityManager
+{
+  public const int VERSION = 1;
+
+  private World world;
+
+  public EntityManager(World world)
+  {
+    World = world;
+  }
+
+  /// <summary>
+  /// Next id to hand out; starts at zero.
+  /// </summary>
+  private ObjectCloner cloner = new ObjectCloner(useCopyConstructors: false);
+  private Dictionary<ulong, Prototype> entities = new Dictionary<ulong, Prototype>();
+  private ulong nextEntityId;
+
+  World World { set { world = value; } }
+}
+
+}
