@@ -22,9 +22,9 @@ public sealed class AddSystemToGameSimulation : RENMETIX.NoStrip { }
 public sealed class AddSystemToEditor : RENMETIX.NoStrip { }
 
 /// <summary>
-/// Marks a struct or class as save data.
+/// Marks a struct, class or field as save data.
 /// </summary>
-[AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class)]
+[AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class | AttributeTargets.Field)]
 [RENMETIX.NoStrip]
 public sealed class Save : RENMETIX.NoStrip { }
 

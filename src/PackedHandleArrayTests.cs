@@ -1,3 +1,5 @@
+using RENMETIX;
+
 public static class PackedHandleArrayTests
 {
     /// <summary>
@@ -15,10 +17,10 @@ public static class PackedHandleArrayTests
                 handles[i] = packedHandleArray.Allocate(i);
             }
 
-            // This loop only reads each handle and checks no values.
             for (int i = 0; i < 1024; i++)
             {
                 int handle = handles[i];
+                Dbg.ReleaseAssert(packedHandleArray.GetDataRef(handle) == i);
             }
 
             for (int i = 0; i < 1024; i++)

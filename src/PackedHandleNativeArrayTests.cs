@@ -15,10 +15,11 @@ public static class PackedHandleNativeArrayTests
                 handles[i] = packedHandleArray.Allocate(i);
             }
 
-            // This loop checks nothing, it only reads handles.
+            // Allocating from an empty array fills slots in order, so item i sits in slot i.
             for (int i = 0; i < 1024; i++)
             {
                 int handle = handles[i];
+                Dbg.ReleaseAssert(packedHandleArray.GetNativeArray()[i] == i);
             }
 
             for (int i = 0; i < 1024; i++)

@@ -26,7 +26,7 @@ public static class SerializationCloneTests
         SerializationValidator validator = new SerializationValidator();
         // With no attribute filter, every field is copied, so source and destination must match
         // fully.
-        ObjectCloner cloner = new ObjectCloner(saveDataOnly:false);
+        ObjectCloner cloner = new ObjectCloner(includePrivateFields:false);
         cloner.copy(source, destination);
         validator.ValidateEquality(source, destination);
     }
@@ -47,7 +47,7 @@ public static class SerializationCloneTests
         // The validator uses the same attribute filter, so the unsaved field is left out of the
         // comparison.
         EqualityValidator equalityValidator = new EqualityValidator(false, attributes);
-        ObjectCloner cloner = new ObjectCloner(saveDataOnly:false, attributes);
+        ObjectCloner cloner = new ObjectCloner(includePrivateFields:false, attributes);
         cloner.copy(source, destination);
 
         //Only the saved variable should copy over

@@ -40,7 +40,7 @@ public class SerializationUnitTests
         TestClass testClass = TestClass.CreateTestObject();
         MemoryStream stream = new MemoryStream();
         YamlWriter yamlWriter = new YamlWriter(stream);
-        TextSerializer serializer = new TextSerializer(saveDataOnly:false);
+        TextSerializer serializer = new TextSerializer(includePrivateFields:false);
         serializer.Serialize(testClass, yamlWriter);
         yamlWriter.Flush();
 

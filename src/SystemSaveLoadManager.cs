@@ -19,6 +19,14 @@ public sealed class SystemSaveLoadManager
     MessagePackSerializerOptions messagePackOptions = MessagePackSerializerOptions.Standard.WithResolver(StaticCompositeResolver.Instance);
 
     /// <summary>
+    /// StaticCompositeResolver knows no type until resolvers are registered, once, before first use.
+    /// </summary>
+    static SystemSaveLoadManager()
+    {
+        StaticCompositeResolver.Instance.Register(StandardResolver.Instance);
+    }
+
+    /// <summary>
     /// One serializer is registered per IHasSystemSaveData&lt;&gt; interface the system implements.
     /// A later duplicate type name replaces the earlier one in the lookup, but both stay in the
     /// save list, so both get saved.

@@ -1,5 +1,5 @@
 using System.IO;
-using RENMETIX.SystemManager;
+using RENMETIX;
 using MessagePack;
 using System.Reflection;
 

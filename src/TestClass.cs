@@ -63,9 +63,8 @@ internal class TestClass : ISerializable
 
 #pragma warning disable 1591
     /// <summary>
-    /// Must match the text serializer's output exactly, with CRLF line endings and two-space
-    /// indentation per nesting level; if a field or its value changes, this text must change as
-    /// well.
+    /// Must match the text serializer's output line for line, with two-space indentation per
+    /// nesting level; if a field or its value changes, this text must change as well.
     /// </summary>
     public static string REFERENCE_YAML = @"TestClass:" + "\r\n  longVar: 1\r\n  intVar: 2\r\n  shortVar: 3\r\n  stringVar: myString\r\n  trueBoolVar: True\r\n  falseBoolVar: False\r\n  nullChildClass: null\r\n  childClass: ChildClass\r\n    childClassInt: 5\r\n  childStruct: ChildStruct\r\n    childStructInt: 6\r\n  savedInt: 7\r\n  savedStruct: ChildStruct\r\n    childStructInt: 8\r\n  savedNullClass: null\r\n  savedChildClass: ChildClass\r\n    childClassInt: 9";
 #pragma warning restore 1591

@@ -295,6 +295,7 @@ namespace RENMETIX
             commandQueue.FlushPendingQueue();
             commandQueue.Execute();
             stopwatch.Stop();
+            Dbg.ReleaseAssert(testCommandCount == tests.Length);
             Dbg.Log($"Execute: {stopwatch.ElapsedMillisecondsFloat()}ms");
             stopwatch.Restart();
             for (int i = 0; i < tests.Length; i++)

@@ -7,6 +7,21 @@ namespace RENMETIX
 {
 
 /// <summary>
+/// Marks a component type; ComponentTypeCache finds every concrete one.
+/// </summary>
+public interface IComponent
+{
+}
+
+/// <summary>
+/// The untyped side of ComponentCollection, so the manager keeps one collection of each component
+/// type in one dictionary.
+/// </summary>
+public interface IComponentCollection
+{
+}
+
+/// <summary>
 /// Holds all components of one type; the name is the component type's name.
 /// </summary>
 public sealed class ComponentCollection<T> : IComponentCollection where T : IComponent
@@ -21,11 +36,11 @@ public sealed class ComponentCollection<T> : IComponentCollection where T : ICom
   string Name { set { name = value; } }
 
   private PackedHandleDict<ulong, T> components = new PackedHandleDict<ulong, T>(4);
-  private ObjectCloner objectCloner = new ObjectCloner(useCopyConstructors: false);
+  private ObjectCloner objectCloner = new ObjectCloner(includePrivateFields: false);
   /// <summary>
-  /// Clones save data while leaving Save-typed members out.
+  /// Clones only the save data: the fields marked [Save], or all fields of a type marked so.
   /// </summary>
-  private ObjectCloner saveDataObjectCloner = new ObjectCloner(useCopyConstructors: false, ignoreTypes: new Type[] { typeof(Save) });
+  private ObjectCloner saveDataObjectCloner = new ObjectCloner(includePrivateFields: false, targetAttributes: new Type[] { typeof(Save) });
 }
 
 public sealed class ComponentManager

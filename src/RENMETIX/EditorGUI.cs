@@ -102,6 +102,13 @@ public abstract class EditorGUI
   }
 }
 
+/// <summary>
+/// Draws fields of one type for the EditorInspector.
+/// </summary>
+public interface IFieldInspector
+{
+}
+
 public partial class EditorInspector
 {
   private EditorGUI inspectedGui;

@@ -16,7 +16,7 @@ public sealed class EntityManager
   /// <summary>
   /// Next id to hand out; starts at zero.
   /// </summary>
-  private ObjectCloner cloner = new ObjectCloner(useCopyConstructors: false);
+  private ObjectCloner cloner = new ObjectCloner(includePrivateFields: false);
   private Dictionary<ulong, Prototype> entities = new Dictionary<ulong, Prototype>();
   private ulong nextEntityId;
 

@@ -5,6 +5,22 @@ using System.Reflection;
 namespace RENMETIX
 {
 /// <summary>
+/// A template that entities are made from, kept by the PrototypeManager.
+/// </summary>
+public class Prototype
+{
+}
+
+/// <summary>
+/// Each concrete creator is made by the PrototypeManager of every new World and adds its
+/// prototypes to it.
+/// </summary>
+public abstract class PrototypeCreator
+{
+  public abstract void CreatePrototypes(PrototypeManager prototypeManager);
+}
+
+/// <summary>
 /// Collects concrete PrototypeCreator types from scanned assemblies.
 /// </summary>
 [NoStrip]

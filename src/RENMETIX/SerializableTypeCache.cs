@@ -4,6 +4,10 @@ using System.Reflection;
 using UnityEngine;
 
 namespace RENMETIX {
+    // Marks a type that the text deserializer may create from its name on a root line.
+    public interface ISerializable {
+    }
+
     [NoStrip]
     public class SerializableTypeCache : AssemblyProcessor {
 

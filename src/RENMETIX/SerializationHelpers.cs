@@ -6,8 +6,7 @@ namespace RENMETIX {
 
         // Some helper functions to make things a bit simpler when doing reflection via System.Reflection
         public static BindingFlags getBindingFlags(bool includePrivateFields) {
-            // Static fields are included, so reflection over fields also visits static state.
-            var flags = BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
+            var flags = BindingFlags.Public | BindingFlags.Instance;
             return includePrivateFields ? flags | BindingFlags.NonPublic : flags;
         }
 

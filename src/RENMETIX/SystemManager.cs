@@ -112,7 +112,7 @@ public sealed class SystemManager
 
     this.saveLoadManager.load(stream);
 
-    this.World.Events.Trigger(new OnSystemManagerLoadComplete(), triggerRecursive: false);
+    this.World.Events.Trigger(new OnSystemManagerLoadComplete());
   }
 
   /// <summary>
@@ -207,7 +207,7 @@ public sealed class SystemManager
       TryAddSystemToCallbackList(system, keyValuePair.Key, keyValuePair.Value);
     }
 
-    this.World.Events.Trigger(new OnSystemAddedToWorld{ system = system }, triggerRecursive: false);
+    this.World.Events.Trigger(new OnSystemAddedToWorld{ system = system });
   }
 
   /// <summary>
@@ -245,7 +245,7 @@ public sealed class SystemManager
       return string.Compare(a.name, b.name);
     });
 
-    this.World.Events.Trigger(new OnSystemManagerPostProcess(), triggerRecursive: false);
+    this.World.Events.Trigger(new OnSystemManagerPostProcess());
   }
 
   public void DrawEditors(string filter, EditorGUI gui)

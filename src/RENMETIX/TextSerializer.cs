@@ -85,7 +85,7 @@ namespace RENMETIX
         /// Numeric, bool and string types are registered up front; anything registered later with
         /// RegisterTypeSerializer for the same type replaces these.
         /// </summary>
-        public TextSerializer(bool includePrivateFields = false, Type[] serializedAttributes = null)
+        public TextSerializer(bool includePrivateFields = false, Type[] targetAttributes = null)
         {
             this.includePrivateFields = includePrivateFields;
             BasicSerializer serializer = new BasicSerializer();
@@ -95,7 +95,7 @@ namespace RENMETIX
             }
             RegisterTypeSerializer(typeof(bool), serializer);
             RegisterTypeSerializer(typeof(string), serializer);
-            this.serializedAttributes = serializedAttributes;
+            this.serializedAttributes = targetAttributes;
         }
 
         /// <summary>
