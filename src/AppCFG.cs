@@ -124,10 +124,7 @@ public class AppCFG
     [RENMETIX.ConfigOption("server_persistent_data_override_folder", "Overrides the default location of persistent data (settings, saves,..). Example: C:\\MyFoundryServerData")]
     public static string server_persistent_data_override_folder;
 
-    /// <summary>
-    /// The option name is verbose_desync_checks, so that is the flag a user must type.
-    /// </summary>
-    [RENMETIX.ConfigOption("verbose_desync_checks", "Enables verbose desync checks: -enable_verbose_desync_checks")]
+    [RENMETIX.ConfigOption("verbose_desync_checks", "Enables verbose desync checks: -verbose_desync_checks")]
     public static bool verbose_desync_checks;
 
     [RENMETIX.ConfigOption("low_performance_desync_checks", "Enables low performance desync checks: -low_performance_desync_checks")]
