@@ -42,7 +42,7 @@ public sealed class SystemEventManager
             }
 
             var parameters = method.GetParameters();
-            if (parameters.Length != 1 || parameters[0].ParameterType.IsAssignableFrom(typeof(IEvent)))
+            if (parameters.Length != 1 || !typeof(IEvent).IsAssignableFrom(parameters[0].ParameterType))
             {
                 throw new Exception("EventHandler " + method.Name + " must have a single parameter who's type inherits from IEvent");
             }

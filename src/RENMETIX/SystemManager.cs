@@ -56,8 +56,13 @@ public sealed class SystemManager
       return name;
     }
 
+    /// <summary>
+    /// Handlers run in the order systems were added, so this system updates after T exactly when T
+    /// was added before it. Throws, as Get does, when T has not been added yet.
+    /// </summary>
     public void MustUpdateAfter<T>() where T : System
     {
+      systemManager.Get<T>();
     }
   }
 

@@ -483,15 +483,23 @@ namespace RENMETIX
                                         throw new Exception("Error deserializing field " + fieldInfo.Name + ". Parsed value '" + valueStr + "' is not a valid enum value for enum " + fieldInfo.FieldType.Name + ".");
                                     }
                                 }
+                                else if(fieldInfo.FieldType.IsArray && t.IsValueEqualTo(TextSerializer.NULL_TOKEN))
+                                {
+                                    fieldInfo.SetValue(currObject, null);
+                                }
                                 else if(fieldInfo.FieldType.IsArray)
                                 {
                                     string arrayInnerStr = t.GetValue();
                                     // Remove [ ] characters.
                                     arrayInnerStr = arrayInnerStr.Substring(1, arrayInnerStr.Length-2);
-                                    string [] elementStrings = arrayInnerStr.Split(", ");
-                                    // Only the length is restored here; the element strings are
-                                    // not parsed, so every element keeps its default value.
-                                    Array arr = Array.CreateInstance(fieldInfo.FieldType.GetElementType(), elementStrings.Length);
+                                    // "[]" is an empty array, not one empty element.
+                                    string [] elementStrings = arrayInnerStr.Length == 0 ? new string[0] : arrayInnerStr.Split(", ");
+                                    Type elementType = fieldInfo.FieldType.GetElementType();
+                                    Array arr = Array.CreateInstance(elementType, elementStrings.Length);
+                                    for(int i = 0; i < elementStrings.Length; ++i)
+                                    {
+                                        arr.SetValue(Convert.ChangeType(elementStrings[i], elementType), i);
+                                    }
                                     fieldInfo.SetValue(currObject, arr);
                                 }
                                 else if (typeof(System.Collections.IEnumerable).IsAssignableFrom(fieldInfo.FieldType))
