@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 using RENMETIX;
 using Xunit;
 
@@ -11,6 +12,10 @@ public class TextSerializationTests
         public int[] missing;
     }
 
+    static object[] Read(Stream stream) => new TextDeserializer().Deserialize(new YamlReader(stream, "test"));
+
+    static object[] Read(string text) => Read(new MemoryStream(Encoding.UTF8.GetBytes(text)));
+
     [Fact]
     public void ArraysReadBackWithTheirElements()
     {
@@ -20,9 +25,26 @@ public class TextSerializationTests
         writer.Flush();
         stream.Position = 0;
 
-        var read = (ArrayHolder)new TextDeserializer().Deserialize(new YamlReader(stream, "test"))[0];
+        var read = (ArrayHolder)Read(stream)[0];
         Assert.Equal(new[] { 1, 2, 3 }, read.filled);
         Assert.Empty(read.empty);
         Assert.Null(read.missing);
+    }
+
+    [Fact]
+    public void BadTextIsReportedWithItsLineAndColumn()
+    {
+        var e = Assert.Throws<YamlParsingException>(() => Read("ArrayHolder:\n   filled: [1]\n"));
+        Assert.Equal((2, 4), (e.lineNumber, e.linePosition));
+        Assert.Contains("Whitespace must be a multiple of two.", e.Message);
+
+        e = Assert.Throws<YamlParsingException>(() => Read("ArrayHolder:\n  filled\n"));
+        Assert.Equal((2, 9), (e.lineNumber, e.linePosition));
+    }
+
+    [Fact]
+    public void ARootIdOfNoSerializableTypeReadsNoObject()
+    {
+        Assert.Empty(Read("NoSuchType:\n  filled: [1]\n"));
     }
 }

@@ -33,6 +33,13 @@ namespace RENMETIX {
             }
         }
 
+        // MessagePack builds a read id through this constructor, as it matches a constructor's
+        // parameters to the keys; the string stays in the table that deserializeStrings fills.
+        [SerializationConstructor]
+        public HashId(ulong id) {
+            this.id = id;
+        }
+
         // Debug string for this ID.
         public override string ToString() {
             // An id of 0 is treated as invalid here and by IsValid.
