@@ -46,9 +46,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
-        Space = 32,
-        A = 97,
         F1 = 282
     }
 
