@@ -65,6 +65,8 @@ public class SerializationUnitTests
             {
                 streamReader.BaseStream.Position = 0;
                 streamReader2.BaseStream.Position = 0;
+                streamReader.DiscardBufferedData();
+                streamReader2.DiscardBufferedData();
                 throw new Exception("Number of lines do not match: \n\nSerialized text:\n" + streamReader.ReadToEnd() + "\n\nReference Text:\n" + streamReader2.ReadToEnd());
             }
 
@@ -74,6 +76,8 @@ public class SerializationUnitTests
             {
                 streamReader.BaseStream.Position = 0;
                 streamReader2.BaseStream.Position = 0;
+                streamReader.DiscardBufferedData();
+                streamReader2.DiscardBufferedData();
                 throw new Exception($"Line number {lineNumber} does not match: \n\nSerialized text:\n{streamReader.ReadToEnd()}\n\nReference Text:\n{streamReader2.ReadToEnd()}");
             }
         }

@@ -52,6 +52,9 @@ public sealed class SystemEventDispatcher<T> : SystemEventDispatcher where T : I
     {
         if (enableProfiling)
         {
+            // Read once, as foreach does below, so a handler subscribed during dispatch waits.
+            var callbacks = this.callbacks;
+            var profilerMarkers = this.profilerMarkers;
             profilerMarker.Begin();
             for (int it = 0; it < callbacks.Length; it++)
             {

@@ -49,9 +49,9 @@ internal class SystemSerializer<T> : SystemSerializer where T : class
     /// </summary>
     public override void deserialize(Stream stream, int version, MessagePackSerializerOptions messagePackOptions)
     {
-        system.profileMarker.Begin();
+        // The marker ends as the method leaves, also when the data can't be read.
+        using var _ = system.profileMarker.Auto();
         T saveData = MessagePackSerializer.Deserialize<T>(stream, messagePackOptions);
         hasSaveData.load(saveData, version);
-        system.profileMarker.End();
     }
 }

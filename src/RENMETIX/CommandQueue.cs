@@ -17,6 +17,7 @@ namespace RENMETIX
         private InternalCommandQueue pendingQueue;
         private InternalCommandQueue readQueue;
         private Dictionary<Type, int> commandTypeToCommandIdx = new Dictionary<Type, int>();
+        private int registeredCommandCount;
 
         /// <summary>
         /// Instantiates a command-queue with the specified capacity for commands of any type.
@@ -36,8 +37,8 @@ namespace RENMETIX
         {
             // Indices are handed out in registration order and have to match the buffer order
             // inside every internal queue. Registering the same type twice gives it a new index
-            // and also adds a second buffer.
-            int commandIdx = commandTypeToCommandIdx.Count;
+            // and also adds a second buffer, so registrations are counted, not types.
+            int commandIdx = registeredCommandCount++;
             commandTypeToCommandIdx[typeof(T)] = commandIdx;
             writeQueue.RegisterCommandHandler<T>(commandHandler);
             pendingQueue.RegisterCommandHandler<T>(commandHandler);

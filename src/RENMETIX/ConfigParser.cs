@@ -33,12 +33,11 @@ public static class ConfigParser
     }
 
     /// <summary>
-    /// Matching is by prefix, so an arg that starts with another option's name also matches;
-    /// callers rely on longest-first ordering to pick the right one.
+    /// The arg must be the option's name, with or without its dash, alone or followed by '='.
     /// </summary>
     public bool tryParse(string arg, object config)
     {
-      if (!arg.StartsWith(argName) && !arg.StartsWith(dashedArgName))
+      if (arg != argName && arg != dashedArgName && !arg.StartsWith(argName + "=") && !arg.StartsWith(dashedArgName + "="))
         return false;
       if (!typeParser(arg, field, config))
         return false;
@@ -113,8 +112,7 @@ public static class ConfigParser
   }
 
   /// <summary>
-  /// Sorting longest name first makes "verbose2" be tried before "verbose", so the prefix match in
-  /// FieldParser.tryParse finds the more specific option.
+  /// Sorting longest name first makes "verbose2" be tried before "verbose".
   /// </summary>
   private static bool tryGatherFieldParsers<T>(List<FieldParser> fieldParsers, bool sortByArgLength) where T : class
   {

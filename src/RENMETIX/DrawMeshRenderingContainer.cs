@@ -106,7 +106,7 @@ namespace RENMETIX {
             else if (arrayIdx == this.highestUsedContainer)
                 return this.existingEntries - arrayIdx * 1023;
             else
-                return this.existingEntries % 1023;
+                return 0;
         }
     }
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace RENMETIX {
     /// <summary>
     /// Walks two objects field by field with reflection and throws on the first difference, naming
-    /// the field.
+    /// the field, or for an array its lengths or elements.
     /// </summary>
     public class EqualityValidator {
         private Dictionary<Type, IValidator> validators = new Dictionary<Type, IValidator>();
@@ -14,6 +14,11 @@ namespace RENMETIX {
         private Type[] excludeAttributes;
         private List<FieldInfo> fieldList = new List<FieldInfo>();
         private bool invludePrivateFields;
+        /// <summary>
+        /// Pairs of instances already compared in this call, so a reference back to one of them,
+        /// such as a child's parent, is not walked again.
+        /// </summary>
+        private List<KeyValuePair<object, object>> comparedPairs = new List<KeyValuePair<object, object>>();
 
         public interface IValidator {
             void Validate(FieldInfo field, object a, object b);
@@ -38,6 +43,7 @@ namespace RENMETIX {
         }
 
         public void ValidateEquality(object a, object b) {
+            comparedPairs.Clear();
             ValidateEquality(a, b, false);
         }
 
@@ -76,6 +82,36 @@ namespace RENMETIX {
             // Types must match exactly; a derived instance against its base type fails here.
             if (a.GetType() != b.GetType()) {
                 throw new Exception("Mismatched types: typeA=" + a.GetType().Name + ", typeB=" + b.GetType().Name);
+            }
+
+            // A boxed simple value, such as an array element or what an interface field holds, has
+            // no public fields to walk, so it is compared whole, as SimpleTypeValidator does.
+            if (a.GetType().IsPrimitive || a.GetType().IsEnum || a is string) {
+                if (a is float floatA ? !Mathf.Approximately(floatA, (float)b) : !a.Equals(b)) {
+                    throw new Exception(string.Format("Values are not equal: valueA={0}, valueB={1}", a, b));
+                }
+                return;
+            }
+
+            if (!a.GetType().IsValueType) {
+                foreach (var pair in comparedPairs) {
+                    if (pair.Key == a && pair.Value == b) {
+                        return;
+                    }
+                }
+                comparedPairs.Add(new KeyValuePair<object, object>(a, b));
+            }
+
+            // An array has no instance fields, so its length and each of its elements are compared.
+            if (a is Array arrayA) {
+                var arrayB = (Array)b;
+                if (arrayA.Length != arrayB.Length) {
+                    throw new Exception(string.Format("Array lengths are not equal: lengthA={0}, lengthB={1}", arrayA.Length, arrayB.Length));
+                }
+                for (int i = 0; i < arrayA.Length; ++i) {
+                    ValidateEquality(arrayA.GetValue(i), arrayB.GetValue(i), true);
+                }
+                return;
             }
 
             var allFields = a.GetType().GetFields(SerializationHelpers.getBindingFlags(this.invludePrivateFields));
@@ -146,8 +182,8 @@ namespace RENMETIX {
                     if (!fieldA.Equals(fieldB)) {
                         throw new Exception(string.Format("Values are not equal: field={0}, valueA={1}, valueB={2}", field.Name, fieldA, fieldB));
                     }
-                } else if (field.FieldType.IsClass) {
-                    // Recurse into class fields.
+                } else if (field.FieldType.IsClass || field.FieldType.IsInterface) {
+                    // Recurse into class and interface fields.
                     ValidateEquality(field.GetValue(a), field.GetValue(b), true);
                 } else if (field.FieldType.IsValueType) {
                     // Structs can't have recursive structs so this is totally ok to recurse.

@@ -98,7 +98,7 @@ namespace RENMETIX {
         public bool Equals(HashId other) => this.id == other.id;
 
         // == operator, duplicate versions required.
-        public override bool Equals(object other) => this.id == ((HashId)other).id;
+        public override bool Equals(object other) => other is HashId otherId && this.id == otherId.id;
         public static bool operator ==(HashId a, HashId b) => a.id == b.id;
         public static bool operator !=(HashId a, HashId b) => a.id != b.id;
 

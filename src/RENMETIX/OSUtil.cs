@@ -20,7 +20,7 @@ namespace RENMETIX {
                 startInfo.RedirectStandardOutput = true;
                 startInfo.UseShellExecute = false;
                 startInfo.CreateNoWindow = true;
-                Process cmdProcess = new Process();
+                using Process cmdProcess = new Process();
                 cmdProcess.StartInfo = startInfo;
                 cmdProcess.Start();
 

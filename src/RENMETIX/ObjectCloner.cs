@@ -12,6 +12,11 @@ namespace RENMETIX {
         private Dictionary<Type, FieldInfo[]> allFieldsByType = new Dictionary<Type, FieldInfo[]>();
         private List<FieldInfo> tempFields = new List<FieldInfo>();
         /// <summary>
+        /// Each object still being copied with its copy, so a reference back to one of them, such
+        /// as a child's parent, is pointed at that copy instead of being copied again without end.
+        /// </summary>
+        private List<KeyValuePair<object, object>> objectsBeingCopied = new List<KeyValuePair<object, object>>();
+        /// <summary>
         /// Primitives and strings are copied by value; strings can share the reference because .NET
         /// strings are immutable. Blittable structs are added to this set the first time they are
         /// seen.
@@ -27,6 +32,7 @@ namespace RENMETIX {
         }
 
         public void copy(object source, object target) {
+            objectsBeingCopied.Clear();
             copy(source, target, true);
         }
 
@@ -35,6 +41,7 @@ namespace RENMETIX {
             // Only the root object is filtered by the target attributes; nested objects copy all
             // of their fields.
             FieldInfo[] allFields = getFields(source.GetType(), isRootObject);
+            objectsBeingCopied.Add(new KeyValuePair<object, object>(source, target));
 
             foreach (var field in allFields) {
                 if (directCopyTypes.Contains(field.FieldType)) {
@@ -45,7 +52,7 @@ namespace RENMETIX {
                     if (field.FieldType.IsClass) {
                         // Each nested class is rebuilt with Activator.CreateInstance, so it needs
                         // a public parameterless constructor. Shared references become separate
-                        // copies, and a reference cycle never ends.
+                        // copies; a reference back to an object still being copied gets its copy.
                         field.SetValue(target, clone(field.GetValue(source), false));
                     } else if (field.FieldType.IsValueType) {
                         // Blittable value types are fine to serialize.
@@ -63,15 +70,22 @@ namespace RENMETIX {
                     }
                 }
             }
+            objectsBeingCopied.RemoveAt(objectsBeingCopied.Count - 1);
         }
 
         public object clone(object obj) {
+            objectsBeingCopied.Clear();
             return clone(obj, true);
         }
 
         private object clone(object obj, bool isRootObject) {
             if (obj == null) {
                 return null;
+            }
+            foreach (var pair in objectsBeingCopied) {
+                if (pair.Key == obj) {
+                    return pair.Value;
+                }
             }
 
             object emptyInstance = Activator.CreateInstance(obj.GetType());

@@ -251,9 +251,8 @@ namespace RENMETIX
         {
             public void Deserialize(object obj, FieldInfo field, string value)
             {
-                // The text is stored as is, so a string field whose value reads "null" becomes the
-                // string "null", not null.
-                field.SetValue(obj, value);
+                // NULL_TOKEN reads back as null, as the serializer writes a null string that way.
+                field.SetValue(obj, value == TextSerializer.NULL_TOKEN ? null : value);
             }
         }
 
@@ -395,7 +394,10 @@ namespace RENMETIX
         /// </summary>
         public object[] Deserialize(IReader reader)
         {
+            // Cleared at the start too, as a call that threw leaves them filled.
             valueTypeAssignments.Clear();
+            objectList.Clear();
+            objectStack.Clear();
             object currObject = null;
             Dictionary<string, FieldInfo> currFields = null;
             object valueTypeObj = null;
@@ -467,8 +469,8 @@ namespace RENMETIX
                                     var values = fieldInfo.FieldType.GetEnumValues();
                                     bool found = false;
                                     // Names and values come back in the same order, so index i
-                                    // pairs a name with its value. Matching is case-sensitive and
-                                    // accepts names only, not numbers.
+                                    // pairs a name with its value. Matching is case-sensitive; a
+                                    // value with no name is written as its number, read below.
                                     for(int i = 0; i < values.Length; ++i)
                                     {
                                         if(names[i] == valueStr)
@@ -477,6 +479,11 @@ namespace RENMETIX
                                             fieldInfo.SetValue(currObject, values.GetValue(i));
                                             break;
                                         }
+                                    }
+                                    if(!found && long.TryParse(valueStr, out long number))
+                                    {
+                                        found = true;
+                                        fieldInfo.SetValue(currObject, Enum.ToObject(fieldInfo.FieldType, number));
                                     }
                                     if(!found)
                                     {

@@ -74,6 +74,7 @@ namespace RENMETIX
                     {
                         AddToken(new TextDeserializer.Token { type = TextDeserializer.Token.Type.PopObject, idStartPos = currentIdx, valueStartPos = currentIdx, text = text });
                     }
+                    indentLevel = 0;
                 }
                 else
                 {
@@ -221,19 +222,19 @@ namespace RENMETIX
                         }
                         AddToken(currentToken);
                         bool foundTokenEnd = false;
-                        // After the value only spaces are allowed before the line ends; any other
-                        // character is an error.
+                        // After the value only spaces and tabs are allowed before the line ends; any
+                        // other character is an error.
                         while (currentIdx < text.Length && !foundTokenEnd)
                         {
                             switch (text[currentIdx])
                             {
-                                case '\t':
                                 case '\n':
                                     {
                                         ++currentIdx;
                                         foundTokenEnd = true;
                                         break;
                                     }
+                                case '\t':
                                 case ' ':
                                     ++currentIdx;
                                     break;

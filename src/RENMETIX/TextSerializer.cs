@@ -50,9 +50,8 @@ namespace RENMETIX
         {
             public string Serialize(object obj)
             {
-                // Throws on a null value, so a null string field fails here rather than being
-                // written as NULL_TOKEN.
-                return obj.ToString();
+                // A null string field is written as NULL_TOKEN, as a null object is.
+                return obj == null ? NULL_TOKEN : obj.ToString();
             }
         }
 
@@ -80,6 +79,12 @@ namespace RENMETIX
         List<FieldInfo> tempFields = new List<FieldInfo>();
 
         Dictionary<Type, bool> typesWithTargetAttribute = new Dictionary<Type, bool>();
+
+        /// <summary>
+        /// The objects being written, root first, so a reference back to one of them, which text
+        /// can't hold, is reported instead of being followed without end.
+        /// </summary>
+        List<object> objectsBeingWritten = new List<object>();
 
         /// <summary>
         /// Numeric, bool and string types are registered up front; anything registered later with
@@ -112,6 +117,8 @@ namespace RENMETIX
         /// </summary>
         public void Serialize(object obj, IWriter writer)
         {
+            objectsBeingWritten.Clear();
+            objectsBeingWritten.Add(obj);
             writer.BeginRootObject(obj.GetType().Name);
             InternalSerialize(obj, writer, false);
             writer.EndRootObject();
@@ -248,17 +255,26 @@ namespace RENMETIX
                         writer.Write(field.Name, NULL_TOKEN);
                         continue;
                     }
+                    foreach(var objectBeingWritten in objectsBeingWritten)
+                    {
+                        if(objectBeingWritten == fieldObjValue)
+                        {
+                            throw new Exception("Error serializing field " + field.Name + ". Serializer does not handle a reference back to an object it is writing.");
+                        }
+                    }
+                    objectsBeingWritten.Add(fieldObjValue);
                     writer.BeginChildObject(field.Name, field.FieldType.Name);
                     InternalSerialize(fieldObjValue, writer, true);
                     writer.EndChildObject();
+                    objectsBeingWritten.RemoveAt(objectsBeingWritten.Count - 1);
                     continue;
                 }
                 if(field.FieldType.IsEnum)
                 {
                     var fieldObjValue = field.GetValue(obj);
-                    // A value that matches no declared name, such as a combination of flags, gives
-                    // a null name here.
-                    var valueAsString = field.FieldType.GetEnumName(fieldObjValue);
+                    // A value that matches no declared name, such as a combination of flags, is
+                    // written as its number.
+                    var valueAsString = field.FieldType.GetEnumName(fieldObjValue) ?? ((Enum)fieldObjValue).ToString("D");
                     writer.Write(field.Name, valueAsString);
                     continue;
                 }
