@@ -19,10 +19,10 @@ public sealed class SystemEventManager
     /// </summary>
     public void Trigger<T>(T evt, bool enableProfiling = false) where T : IEvent
     {
-        if (eventDispatchers.TryGetValue(typeof(T), out SystemEventDispatcher eventDispacher))
+        if (eventDispatchers.TryGetValue(typeof(T), out SystemEventDispatcher eventDispatcher))
         {
-            var dispecher = (SystemEventDispatcher<T>)eventDispacher;
-            dispecher.Trigger(evt, enableProfiling);
+            var dispatcher = (SystemEventDispatcher<T>)eventDispatcher;
+            dispatcher.Trigger(evt, enableProfiling);
         }
     }
 
@@ -67,11 +67,11 @@ public sealed class SystemEventManager
     /// </summary>
     public SystemEventDispatcher<T> GetEventDispatcher<T>() where T : IEvent
     {
-        if(!eventDispatchers.TryGetValue(typeof(T), out SystemEventDispatcher eventDispacher)) {
-            eventDispacher = new SystemEventDispatcher<T>();
-            eventDispatchers[typeof(T)] = eventDispacher;
+        if(!eventDispatchers.TryGetValue(typeof(T), out SystemEventDispatcher eventDispatcher)) {
+            eventDispatcher = new SystemEventDispatcher<T>();
+            eventDispatchers[typeof(T)] = eventDispatcher;
         }
-        return (SystemEventDispatcher<T>)eventDispacher;
+        return (SystemEventDispatcher<T>)eventDispatcher;
     }
 
     /// <summary>

@@ -245,7 +245,7 @@ namespace RENMETIX
     public static class CmdQueueUnitTests
     {
         [UnitTest]
-        public static void Test0()
+        public static void TestCommandQueue()
         {
 
             TestStruct[] tests = new TestStruct[100000];

@@ -66,18 +66,17 @@ public static class ConfigParser
       // Blank args are skipped rather than reported as invalid.
       if (string.IsNullOrWhiteSpace(arg)) continue;
 
-      bool invalidArg = false;
+      bool validArg = false;
       foreach (FieldParser fieldParser in fieldParsers)
       {
         if (fieldParser.tryParse(arg, config))
         {
-          // Despite its name, this flag is true when the arg was consumed by a parser.
-          invalidArg = true;
+          validArg = true;
           break;
         }
       }
 
-      if (!invalidArg && !ignoreInvalidArgs)
+      if (!validArg && !ignoreInvalidArgs)
       {
         LogError($"Invalid arg '{arg}'");
         success = false;

@@ -13,11 +13,11 @@ public sealed class EntityManager
     World = world;
   }
 
+  private ObjectCloner cloner = new ObjectCloner(includePrivateFields: false);
+  private Dictionary<ulong, Prototype> entities = new Dictionary<ulong, Prototype>();
   /// <summary>
   /// Next id to hand out; starts at zero.
   /// </summary>
-  private ObjectCloner cloner = new ObjectCloner(includePrivateFields: false);
-  private Dictionary<ulong, Prototype> entities = new Dictionary<ulong, Prototype>();
   private ulong nextEntityId;
 
   World World { set { world = value; } }

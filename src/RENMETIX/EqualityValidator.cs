@@ -13,7 +13,7 @@ namespace RENMETIX {
         private Type[] targetAttributes;
         private Type[] excludeAttributes;
         private List<FieldInfo> fieldList = new List<FieldInfo>();
-        private bool invludePrivateFields;
+        private bool includePrivateFields;
         /// <summary>
         /// Pairs of instances already compared in this call, so a reference back to one of them,
         /// such as a child's parent, is not walked again.
@@ -34,7 +34,7 @@ namespace RENMETIX {
 
             this.targetAttributes = targetAttributes;
             this.excludeAttributes = excludeAttributes;
-            this.invludePrivateFields = includePrivateFields;
+            this.includePrivateFields = includePrivateFields;
         }
 
         public void RegisterTypeValidator(Type type, IValidator validator) {
@@ -114,7 +114,7 @@ namespace RENMETIX {
                 return;
             }
 
-            var allFields = a.GetType().GetFields(SerializationHelpers.getBindingFlags(this.invludePrivateFields));
+            var allFields = a.GetType().GetFields(SerializationHelpers.getBindingFlags(this.includePrivateFields));
             fieldList.Clear();
 
             // Handle any filtering we need to.

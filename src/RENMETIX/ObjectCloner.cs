@@ -102,17 +102,17 @@ namespace RENMETIX {
                 if (!serializableFieldsByType.TryGetValue(type, out fields)) {
                     fields = type.GetFields(SerializationHelpers.getBindingFlags(this.includePrivateFields));
 
-                    var addedValueType = false;
+                    var typeHasTargetAttribute = false;
                     foreach (var attribute in this.targetAttributes) {
                         // If the type itself carries a target attribute, all of its fields are
                         // taken.
                         if (type.IsDefined(attribute, true)) {
-                            addedValueType = true;
+                            typeHasTargetAttribute = true;
                             break;
                         }
                     }
 
-                    if (addedValueType) {
+                    if (typeHasTargetAttribute) {
                         serializableFieldsByType[type] = fields;
                         return fields;
                     } else {

@@ -388,7 +388,7 @@ namespace RENMETIX
         }
         
         /// <summary>
-        /// Token meaning depends on order: a Field token may create an object in valueTypeObj, and
+        /// Token meaning depends on order: a Field token may create an object in objectToPush, and
         /// only the PushObject directly after it makes that object the target for the indented
         /// lines below.
         /// </summary>
@@ -400,7 +400,7 @@ namespace RENMETIX
             objectStack.Clear();
             object currObject = null;
             Dictionary<string, FieldInfo> currFields = null;
-            object valueTypeObj = null;
+            object objectToPush = null;
             tokens.Clear();
             reader.ParseTokens(tokens);
             foreach (var t in tokens)
@@ -411,8 +411,8 @@ namespace RENMETIX
                         // The current object and its fields are saved so the matching PopObject
                         // restores exactly this context.
                         objectStack.Push(new StackEntry { obj = currObject, fields = currFields });
-                        currObject = valueTypeObj;
-                        valueTypeObj = null;
+                        currObject = objectToPush;
+                        objectToPush = null;
                         // Only root objects, which sit at stack depth one, use attribute
                         // filtering; anything nested deeper gets all fields, matching the
                         // serializer.
@@ -423,31 +423,31 @@ namespace RENMETIX
                             var s = objectStack.Pop();
                             currObject = s.obj;
                             currFields = s.fields;
-                            valueTypeObj = null;
+                            objectToPush = null;
                             break;
                         }
                     case Token.Type.Field:
                         // Cleared first so that a scalar line between a field and an indented
                         // block does not leave a stale object to push.
-                        valueTypeObj = null;
+                        objectToPush = null;
                         if (objectStack.Count == 0)
                         {
                             // Skips the substring call when the line has no value, so the factory
                             // gets an empty string.
-                            string critStrValue = "";
+                            string rootValue = "";
                             if (t.valueLength != 0)
                             {
-                                critStrValue = t.GetValue();
+                                rootValue = t.GetValue();
                             }
                             object newObj;
-                            if(rootObjectFactory.TryCreateObject(t.GetId(), critStrValue, out newObj))
+                            if(rootObjectFactory.TryCreateObject(t.GetId(), rootValue, out newObj))
                             {
-                                valueTypeObj = newObj;
-                                objectList.Add(valueTypeObj);
+                                objectToPush = newObj;
+                                objectList.Add(objectToPush);
                             }
                             else
                             {
-                                valueTypeObj = null;
+                                objectToPush = null;
                             }
 
                         }
@@ -519,21 +519,21 @@ namespace RENMETIX
                                     if(t.IsValueEqualTo("null"))
                                     {
                                         fieldInfo.SetValue(currObject, null);
-                                        valueTypeObj = null;
+                                        objectToPush = null;
                                     }
                                     else
                                     {
                                         // The new instance is assigned to the field right away;
                                         // since it is a reference, fields filled later through the
                                         // pushed block are still seen by the owner.
-                                        valueTypeObj = Activator.CreateInstance(fieldInfo.FieldType);
-                                        fieldInfo.SetValue(currObject, valueTypeObj);
+                                        objectToPush = Activator.CreateInstance(fieldInfo.FieldType);
+                                        fieldInfo.SetValue(currObject, objectToPush);
                                     }
                                 }
                                 else if (fieldInfo.FieldType.IsValueType)
                                 {
-                                    valueTypeObj = Activator.CreateInstance(fieldInfo.FieldType);
-                                    valueTypeAssignments.Add(new ValueTypeAssignment { valueType = valueTypeObj, field = fieldInfo, owner = currObject });
+                                    objectToPush = Activator.CreateInstance(fieldInfo.FieldType);
+                                    valueTypeAssignments.Add(new ValueTypeAssignment { valueType = objectToPush, field = fieldInfo, owner = currObject });
                                 }
                                 else
                                 {
