@@ -18,7 +18,6 @@ public static class PackedHandleNativeArrayTests
             // Allocating from an empty array fills slots in order, so item i sits in slot i.
             for (int i = 0; i < 1024; i++)
             {
-                int handle = handles[i];
                 Dbg.ReleaseAssert(packedHandleArray.GetNativeArray()[i] == i);
             }
 

@@ -78,8 +78,8 @@ namespace RENMETIX {
                 int c = str[i];
 
                 // Upper case to lower case
-                if (c >= 65 && c <= 90) {
-                    c += 32;
+                if (c >= 'A' && c <= 'Z') {
+                    c += 'a' - 'A';
                 }
 
                 a += (ulong)c;

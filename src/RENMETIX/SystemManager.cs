@@ -102,7 +102,7 @@ public sealed class SystemManager
       throw new Exception(availableSystems);
     }
 
-    return (T)(object)system;
+    return (T)system;
   }
 
   public void Serialize(Stream stream)

@@ -516,7 +516,7 @@ namespace RENMETIX
                                 else if (fieldInfo.FieldType.IsClass)
                                 {
                                     // NOTE: Checking for the token "null" is not as robust as it could be. (Eg. what if someone puts "null" in quotes?)
-                                    if(t.IsValueEqualTo("null"))
+                                    if(t.IsValueEqualTo(TextSerializer.NULL_TOKEN))
                                     {
                                         fieldInfo.SetValue(currObject, null);
                                         objectToPush = null;
